@@ -1,0 +1,9 @@
+namespace Evvavo
+{
+    public enum ExecutionMode
+    {
+        Undefined = 0,
+        RMS = 1,
+        EXE = 2
+    }
+}

@@ -1,0 +1,10 @@
+namespace Evvavo
+{
+    public enum MultiplayerMode
+    {
+        Undefined = 0,
+        Single,
+        Host,
+        Client
+    }
+}
