@@ -154,6 +154,7 @@ namespace UrlSchemaLauncher
                         Arguments = executableArgs,
                         WindowStyle = ProcessWindowStyle.Normal,
                         RedirectStandardOutput = true,
+                        UseShellExecute = false,
                     }
                 };
 
@@ -309,14 +310,14 @@ namespace UrlSchemaLauncher
             
             if (_isLoggingToFile)
             {
-                LogToFile($"[INFO] Arguments: {string.Join(',', _launchArgsDictionary.Where(pair => pair.Key != "appToken").Concat(_customArgsDictionary))}");
+                LogToFile($"[INFO] Arguments: {string.Join(",", _launchArgsDictionary.Where(pair => pair.Key != "appToken").Concat(_customArgsDictionary))}");
             }
         }
 
         private static string BuildExecutableArgs()
         {
-            _customArgsDictionary.TryAdd("pipeName", _pipeHandler.GetPipeName());
-            _customArgsDictionary.TryAdd(LogFileParam, "-");
+            if (!_customArgsDictionary.ContainsKey("pipeName")) _customArgsDictionary.Add("pipeName", _pipeHandler.GetPipeName());
+            if (!_customArgsDictionary.ContainsKey(LogFileParam)) _customArgsDictionary.Add(LogFileParam, "-");
 
             return _customArgsDictionary.Aggregate(string.Empty,
                 (current, customArgument) => current + $"{QuoteArgument("-" + customArgument.Key)} {QuoteArgument(customArgument.Value)} ");
@@ -397,7 +398,8 @@ namespace UrlSchemaLauncher
                 var streamFile = new FileStream(_logFile, FileMode.Append,
                     FileAccess.Write);
 
-                streamFile.Write(Encoding.UTF8.GetBytes($"\n{message}\n"));
+                var bytes = Encoding.UTF8.GetBytes($"\n{message}\n");
+                streamFile.Write(bytes, 0, bytes.Length);
                 streamFile.Close();
             }
             catch (Exception ex)
@@ -425,7 +427,7 @@ namespace UrlSchemaLauncher
             try
             {
                 using var streamFile = new FileStream(path, FileMode.Append, FileAccess.Write);
-                streamFile.Write(Encoding.UTF8.GetBytes(" "));
+                streamFile.Write(Encoding.UTF8.GetBytes(" "), 0, 1);
                 streamFile.Close();
                 return true;
             }

@@ -1,0 +1,6 @@
+namespace Evvavo.Data
+{
+    public interface IJsonSerializable
+    {
+    }
+}
