@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Pipes;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Newtonsoft.Json;
 
@@ -42,11 +43,12 @@ namespace UrlSchemaLauncher
                 _pipeStream.WaitForConnection();
                 currentWriter.Write(currentMessage);
                 currentWriter.Flush();
-                _pipeStream.WaitForPipeDrain();
+                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) _pipeStream.WaitForPipeDrain();
             }
             finally
             {
-                _pipeStream.WaitForPipeDrain();
+                // WaitForPipeDrain is Windows only: elsewhere it throws after the message went through.
+                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) _pipeStream.WaitForPipeDrain();
             }
         }
     }

@@ -144,7 +144,10 @@ namespace UrlSchemaLauncher
             if (evvavoClientInstances.Length == 0)
             {
                 string executableArgs = BuildExecutableArgs();
-                LogToFile($"Executables args: {executableArgs}");
+                if (_isLoggingToFile)
+                {
+                    LogToFile($"Executables args: {executableArgs}");
+                }
 
                 currentClientInstance = new Process
                 {
@@ -158,7 +161,10 @@ namespace UrlSchemaLauncher
                     }
                 };
 
-                LogToFile($"Starting the process {EvvavoClientPath}");
+                if (_isLoggingToFile)
+                {
+                    LogToFile($"Starting the process {EvvavoClientPath}");
+                }
 
                 try
                 {
@@ -298,6 +304,11 @@ namespace UrlSchemaLauncher
                 _launchArgsDictionary.Add("platformMode", "desktop");
             }
 
+            if (!_launchArgsDictionary.ContainsKey("sceneId"))
+            {
+                _launchArgsDictionary.Add("sceneId", 0);
+            }
+
             if (!_launchArgsDictionary.ContainsKey("configurationId"))
             {
                 _launchArgsDictionary.Add("configurationId", 0);
@@ -356,6 +367,7 @@ namespace UrlSchemaLauncher
                     Lang = (string) _launchArgsDictionary["lang"],
                     WorkspaceId = Int32.Parse(_launchArgsDictionary["workspaceId"].ToString()),
                     ProjectId = Int32.Parse(_launchArgsDictionary["projectId"].ToString()),
+                    SceneId = Int32.Parse(_launchArgsDictionary["sceneId"].ToString()),
                     LaunchMode = ClientModes.ContainsKey(_launchArgsDictionary["clientMode"].ToString())
                         ? ClientModes[_launchArgsDictionary["clientMode"].ToString()]
                         : GameMode.Undefined,
