@@ -65,6 +65,19 @@ public class LauncherTests : IClassFixture<ServerFixture>
         return output.Result;
     }
 
+    private static string LogUntil(string launcher, string log, string message, params string[] args)
+    {
+        using var process = Start(launcher, args);
+        for (var waited = 0; waited < 60000 && !(File.Exists(log) && File.ReadAllText(log).Contains(message)); waited += 100)
+        {
+            Thread.Sleep(100);
+        }
+
+        process.Kill(true); // the error box waits for OK where there is a display, and throws where there is none
+        process.WaitForExit();
+        return File.ReadAllText(log);
+    }
+
     private string Link(string query, int? port = null) => $"evvavo://127.0.0.1:{port ?? _port}/?{query}";
 
     [Fact]
@@ -75,5 +88,52 @@ public class LauncherTests : IClassFixture<ServerFixture>
         Assert.Contains("Arguments: -quality high -pipeName vw-", output);
         Assert.Contains($"Launch: workspace 1, project 2, scene 3, configuration 0, mode Edit, platform Vr, lang en, api http://127.0.0.1:{_port}\n", output);
         Assert.Contains("Tokens: access present, refresh present", output);
+        Assert.DoesNotContain("Exception", output);
+    }
+
+    [Fact]
+    public void LogFileGetsArgumentsWithoutTokenMaskedCommandAndClientOutput()
+    {
+        var log = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "logs", "launch.log");
+
+        var output = Run(Link("workspaceId=4&projectId=5&appToken=good-token"), $"-logFile={log}");
+
+        var text = File.ReadAllText(log);
+        Assert.Contains("[INFO] Arguments: [workspaceId, 4],[projectId, 5],", text);
+        Assert.DoesNotContain("good-token", text);
+        Assert.Contains("Executables args: \"-pipeName\" \"vw-", text);
+        Assert.Contains("\"AccessToken\":\"***\",\"RefreshToken\":\"***\"", text);
+        Assert.Contains("Launch: workspace 4, project 5, scene 0, configuration 0, mode View, platform Desktop", text);
+        Assert.DoesNotContain("Launch:", output);
+    }
+
+    [Fact]
+    public void ErrorsAreLoggedAndTheLauncherGoesNoFurther()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        var log = Path.Combine(folder, "errors.log");
+        var lonelyLauncher = Path.Combine(folder, "UrlSchemaLauncher", "UrlSchemaLauncher.exe");
+        Directory.CreateDirectory(Path.GetDirectoryName(lonelyLauncher)!);
+        foreach (var file in Directory.GetFiles(Path.GetDirectoryName(Launcher)!))
+        {
+            File.Copy(file, Path.Combine(Path.GetDirectoryName(lonelyLauncher)!, Path.GetFileName(file)));
+        }
+
+        void Check(string launcher, string link, string message, string notAfter)
+        {
+            var text = LogUntil(launcher, log, message, link, $"-logFile {log}");
+            Assert.Contains(message, text);
+            Assert.DoesNotContain(notAfter, text);
+            File.Delete(log);
+        }
+
+        Check(Launcher, Link("workspaceId=1&projectId=2&lang=ru"),
+            "Some of required keys are not specified: appToken.", "Executables args");
+        Check(Launcher, Link("workspaceId=1&projectId=2&appToken=bad-token"),
+            "API Error(s): The app token \"bad-token\" is refused.", "Executables args");
+        Check(Launcher, Link("workspaceId=1&projectId=2&appToken=good-token", ServerFixture.FreePort()),
+            "Error(s): System.Exception: Check that you have configured Evvavo correctly.", "Executables args");
+        Check(lonelyLauncher, Link("workspaceId=1&projectId=2&appToken=good-token"),
+            $"{Path.GetDirectoryName(lonelyLauncher)}/../EvvavoClient not found.", "\"AccessToken\":\"***\"");
     }
 }

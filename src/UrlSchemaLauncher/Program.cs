@@ -173,6 +173,7 @@ namespace UrlSchemaLauncher
                 catch
                 {
                     ShowErrorMessage($"{EvvavoClientPath} not found.", $"{EvvavoClientPath} не найден.");
+                    return;
                 }
             }
 
