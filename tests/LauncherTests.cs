@@ -83,7 +83,7 @@ public class LauncherTests : IClassFixture<ServerFixture>
     [Fact]
     public void LaunchFromUrlHandsTheLinkToTheClient()
     {
-        var output = Run(Link("workspaceId=1&projectId=2&sceneId=3&clientMode=edit&platformMode=vr&lang=en&appToken=good-token&quality=high"));
+        var output = Run(Link("workspaceId=1&projectId=2&sceneId=3&clientMode=edit&platformMode=vr&lang=en&appToken=good-token&quality=high&pipeName=chosen-by-link"));
 
         Assert.Contains("Arguments: -quality high -pipeName vw-", output);
         Assert.Contains($"Launch: workspace 1, project 2, scene 3, configuration 0, mode Edit, platform Vr, lang en, api http://127.0.0.1:{_port}\n", output);
@@ -105,12 +105,16 @@ public class LauncherTests : IClassFixture<ServerFixture>
         Assert.Contains("\"AccessToken\":\"***\",\"RefreshToken\":\"***\"", text);
         Assert.Contains("Launch: workspace 4, project 5, scene 0, configuration 0, mode View, platform Desktop", text);
         Assert.DoesNotContain("Launch:", output);
+
+        var secondLog = Path.Combine(Path.GetDirectoryName(log)!, "second.log");
+        Run(Link("workspaceId=6&projectId=7&appToken=good-token"), "-logFile", secondLog);
+        Assert.Contains("Launch: workspace 6, project 7,", File.ReadAllText(secondLog));
     }
 
     [Fact]
     public void ErrorsAreLoggedAndTheLauncherGoesNoFurther()
     {
-        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "with space");
         var log = Path.Combine(folder, "errors.log");
         var lonelyLauncher = Path.Combine(folder, "UrlSchemaLauncher", "UrlSchemaLauncher.exe");
         Directory.CreateDirectory(Path.GetDirectoryName(lonelyLauncher)!);

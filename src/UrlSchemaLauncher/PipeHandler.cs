@@ -48,7 +48,7 @@ namespace UrlSchemaLauncher
             finally
             {
                 // WaitForPipeDrain is Windows only: elsewhere it throws after the message went through.
-                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) _pipeStream.WaitForPipeDrain();
+                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) && _pipeStream.IsConnected) _pipeStream.WaitForPipeDrain();
             }
         }
     }

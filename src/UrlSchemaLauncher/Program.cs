@@ -247,8 +247,10 @@ namespace UrlSchemaLauncher
                 if (!argument.Contains("-" + LogFileParam)) continue;
 
                 var logFilePath = argument.Contains('=')
-                    ? argument.Split('=')[1]
-                    : argument.Split(' ')[1];
+                    ? argument.Split(new[] {'='}, 2)[1]
+                    : argument.Contains(' ')
+                        ? argument.Split(new[] {' '}, 2)[1]
+                        : args.SkipWhile(arg => arg != argument).ElementAtOrDefault(1);
 
                 var targetDirectory = Path.GetDirectoryName(logFilePath);
 
@@ -328,7 +330,7 @@ namespace UrlSchemaLauncher
 
         private static string BuildExecutableArgs()
         {
-            if (!_customArgsDictionary.ContainsKey("pipeName")) _customArgsDictionary.Add("pipeName", _pipeHandler.GetPipeName());
+            _customArgsDictionary["pipeName"] = _pipeHandler.GetPipeName();
             if (!_customArgsDictionary.ContainsKey(LogFileParam)) _customArgsDictionary.Add(LogFileParam, "-");
 
             return _customArgsDictionary.Aggregate(string.Empty,

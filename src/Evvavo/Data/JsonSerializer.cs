@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace Evvavo.Data
 {
@@ -21,7 +23,8 @@ namespace Evvavo.Data
             {
                 var jsonSettings = new JsonSerializerSettings()
                 {
-                    TypeNameHandling = TypeNameHandling.Auto
+                    TypeNameHandling = TypeNameHandling.Auto,
+                    SerializationBinder = new DataTypesBinder()
                 };
                 return JsonConvert.DeserializeObject<T>(json, jsonSettings);
             }
@@ -38,7 +41,8 @@ namespace Evvavo.Data
             {
                 var jsonSettings = new JsonSerializerSettings()
                 {
-                    TypeNameHandling = TypeNameHandling.Auto
+                    TypeNameHandling = TypeNameHandling.Auto,
+                    SerializationBinder = new DataTypesBinder()
                 };
                 return JsonConvert.DeserializeObject<List<T>>(json, jsonSettings);
             }
@@ -46,6 +50,22 @@ namespace Evvavo.Data
             {
                 throw new System.Exception(
                     $"Can't deserialize {typeof(T)} json. Message: {ex.Message} Data: {json}");
+            }
+        }
+
+        /// <summary>
+        /// Lets "$type" in the JSON name only the data types, and arrays or lists of them.
+        /// </summary>
+        private class DataTypesBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = base.BindToType(assemblyName, typeName);
+                var dataType = type.IsArray ? type.GetElementType()
+                    : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0]
+                    : type;
+                if (typeof(IJsonSerializable).IsAssignableFrom(dataType)) return type;
+                throw new JsonSerializationException($"{typeName} is not a data type.");
             }
         }
     }
