@@ -108,11 +108,11 @@ namespace UrlSchemaLauncher
             var graphQLUriBuilder = new UriBuilder(DefaultScheme, uriBuilder.Host, uriBuilder.Port, "query");
             var graphQlWrapper = new GraphQLWrapper(graphQLUriBuilder.Uri);
 
-            GraphQLResponse<DataTypes.LoginAsAppData> getResponse = null;
+            GraphQLResponse<DataTypes.LoginAsAppData> loginResponse = null;
 
             try
             {
-                getResponse = graphQlWrapper.SendMutation<DataTypes.LoginAsAppData>(Mutations.LoginAsAppRaw,
+                loginResponse = graphQlWrapper.SendMutation<DataTypes.LoginAsAppData>(Mutations.LoginAsAppRaw,
                     new List<string>
                     {
                         _launchArgsDictionary["appToken"].ToString(),
@@ -125,17 +125,17 @@ namespace UrlSchemaLauncher
                 return;
             }
 
-            if (getResponse.Errors?.Length > 0)
+            if (loginResponse.Errors?.Length > 0)
             {
-                string message = getResponse.Errors.Aggregate(string.Empty,
+                string message = loginResponse.Errors.Aggregate(string.Empty,
                     (current, errorResponse) => current + errorResponse.Message);
                 message = string.IsNullOrEmpty(message) ? "unknown" : message;
                 ShowErrorMessage($"{ApiErrorHeader}{message}", $"{ApiErrorHeader}{message}");
                 return;
             }
 
-            var accessToken = getResponse.Data.loginAsApp.accessToken;
-            var refreshToken = getResponse.Data.loginAsApp.refreshToken;
+            var accessToken = loginResponse.Data.loginAsApp.accessToken;
+            var refreshToken = loginResponse.Data.loginAsApp.refreshToken;
             _pipeHandler = new PipeHandler();
 
             var evvavoClientInstances = Process.GetProcessesByName("EvvavoClient");
@@ -182,12 +182,12 @@ namespace UrlSchemaLauncher
                 return;
             }
 
-            var launchParams = BuildLaunchCommand(hostUriBuilder.Uri.ToString().TrimEnd('/'),
+            var launchCommand = BuildLaunchCommand(hostUriBuilder.Uri.ToString().TrimEnd('/'),
                 accessToken, refreshToken);
 
             try
             {
-                _pipeHandler.SendMessage(launchParams);
+                _pipeHandler.SendMessage(launchCommand);
             }
             catch (Exception ex)
             {
@@ -198,9 +198,9 @@ namespace UrlSchemaLauncher
 
             if (_isLoggingToFile)
             {
-                var sendMessage = JsonConvert.SerializeObject(
-                    BuildLaunchCommand(launchParams.LaunchParams.ApiBaseUrl, "***", "***"));
-                LogToFile(sendMessage);
+                var maskedCommand = JsonConvert.SerializeObject(
+                    BuildLaunchCommand(launchCommand.LaunchParams.ApiBaseUrl, "***", "***"));
+                LogToFile(maskedCommand);
 
                 while (!currentClientInstance.HasExited)
                 {
