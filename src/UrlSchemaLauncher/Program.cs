@@ -361,7 +361,7 @@ namespace UrlSchemaLauncher
 
         private static PipeCommand BuildLaunchCommand(string host, string accessToken, string refreshToken)
         {
-            var pipeCommands = new PipeCommand
+            return new PipeCommand
             {
                 Command = PipeCommandType.Launch,
                 LaunchParams = new PipeCommand.PipeLaunchCommandData
@@ -382,8 +382,6 @@ namespace UrlSchemaLauncher
                     RefreshToken = refreshToken
                 }
             };
-
-            return pipeCommands;
         }
 
         private static void ShowErrorMessage(string en, string ru)
